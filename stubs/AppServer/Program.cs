@@ -71,7 +71,7 @@ namespace AppServer
                 {
                     if ( record == 0x00 ) { ReadByte( stream ); ReadByte( stream ); }
                     else if ( record == 0x01 || record == 0x03 ) ReadByte( stream );
-                    else if ( record == 0x02 ) ReadBytes( stream, new byte[ReadSize( stream )] );
+                    else if ( record == 0x02 ) stream.ReadExactly( new byte[ReadSize( stream )] );
                     else return;
                 }
                 stream.WriteByte( 0x0B );
@@ -79,7 +79,7 @@ namespace AppServer
                 {
                     int size = ReadSize( stream );
                     var buffer = buffers.TakeBuffer( size );
-                    ReadBytes( stream, buffer, size );
+                    stream.ReadExactly( buffer, 0, size );
                     var request = encoder.ReadMessage( new ArraySegment<byte>( buffer, 0, size ), buffers, encoder.ContentType );
                     var reply = Dispatch( service, request, encoder.MessageVersion );
                     var bytes = encoder.WriteMessage( reply, int.MaxValue, buffers );
@@ -108,8 +108,6 @@ namespace AppServer
             return b < 0 ? throw new IOException( "connection closed" ) : b;
         }
 
-        static void ReadBytes( Stream stream, byte[] buffer, int count = -1 ) => stream.ReadExactly( buffer, 0, count < 0 ? buffer.Length : count );
-
         static int ReadSize( Stream stream )
         {
             int size = 0;
@@ -125,6 +123,7 @@ namespace AppServer
         static Message Dispatch( Service service, Message request, MessageVersion version )
         {
             var method = typeof( IKNmAlnetoWCF ).GetMethods().First( m => m.GetCustomAttribute<OperationContractAttribute>().Action == request.Headers.Action );
+            var operation = method.GetCustomAttribute<OperationContractAttribute>();
             var known = method.GetCustomAttributes<ServiceKnownTypeAttribute>().Select( k => k.Type ).ToArray();
             var parameters = method.GetParameters();
             var args = new object[parameters.Length];
@@ -136,7 +135,7 @@ namespace AppServer
             try
             {
                 object result = method.Invoke( service, args );
-                reply = Message.CreateMessage( version, method.GetCustomAttribute<OperationContractAttribute>().ReplyAction, new Body( writer =>
+                reply = Message.CreateMessage( version, operation.ReplyAction, new Body( writer =>
                 {
                     writer.WriteStartElement( method.Name + "Response", Ns );
                     if ( method.ReturnType != typeof( void ) )
