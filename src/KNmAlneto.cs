@@ -54,9 +54,11 @@ namespace KNmAlnetoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Replaces the channel without closing the previous one. Re-calling this method
-            // through InicializaServer relies on the contract's required session, which the new
-            // channel starts empty until the login is replayed.
+            // Aborts the previous channel before replacing it. Re-calling this method through
+            // InicializaServer relies on the contract's required session, which the new channel
+            // starts empty until the login is replayed.
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = (new ServiceWrapper<ServiceReference.IKNmAlnetoWCF>( valueA, valueB )).Channel;
         }
 
@@ -366,19 +368,19 @@ namespace KNmAlnetoBD
             }
             catch (CommunicationException ex)
             {
-                // Connection failures during login return 0 with the message in p_txtError and
-                // p_data_out set to the integer 0 instead of an array. Because InicializaServer
-                // only treats 1 as failure, a relogin that hits this path does not throw.
+                // Connection failures during login return the failure code 1 with the message in
+                // p_txtError and p_data_out set to the integer 0 instead of an array, so a relogin
+                // by InicializaServer that hits this path throws.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
 
             catch (TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
             catch (Exception ex)
             {

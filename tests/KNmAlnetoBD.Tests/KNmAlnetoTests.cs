@@ -136,7 +136,7 @@ public class KNmAlnetoTests
     }
 
     [Fact]
-    public void LoginWithNoServerReturnsZeroWithTheConnectionError()
+    public void LoginWithNoServerReturnsOneWithTheConnectionError()
     {
         var listener = new TcpListener( IPAddress.Loopback, 0 );
         listener.Start();
@@ -144,7 +144,7 @@ public class KNmAlnetoTests
         listener.Stop();
         var alneto = new KNmAlneto();
         alneto.Set_Appserver( "localhost", port.ToString() );
-        Assert.Equal( 0, alneto.ProgramLogin( new object[] { "ana", "secreto" }, out object data, out string error ) );
+        Assert.Equal( 1, alneto.ProgramLogin( new object[] { "ana", "secreto" }, out object data, out string error ) );
         Assert.Equal( 0, data );
         Assert.Contains( "localhost:" + port, error );
         alneto.Dispose();
