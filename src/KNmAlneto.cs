@@ -86,7 +86,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException( ex.Message );
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 // Only a single retry is made; if the retried call fails, that exception reaches
                 // the COM caller as a raw .NET exception rather than through this handler chain.
@@ -97,7 +97,7 @@ namespace KNmAlnetoBD
                 else
                     return (X);
             }
-            catch ( TimeoutException ex  )
+            catch ( TimeoutException )
             {
                 InicializaServer();
                 object X = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
@@ -151,7 +151,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException( ex.Message );
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 object Y = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref X, ref OwnerData);
@@ -159,7 +159,7 @@ namespace KNmAlnetoBD
 
                 return (Y);
             }
-            catch ( TimeoutException ex )
+            catch ( TimeoutException )
             {
                 InicializaServer();
                 object Y = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref X, ref OwnerData);
@@ -198,7 +198,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException( ex.Message );
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, X);
@@ -225,7 +225,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException( ex.Message );
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return (com.AS_GetProviderNames());
@@ -251,7 +251,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException( ex.Message );
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return (com.AS_GetParams(ProviderName, ref OwnerData));
@@ -277,7 +277,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException( ex.Message );
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return (com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData));
@@ -575,7 +575,7 @@ namespace KNmAlnetoBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException ex)
+            catch (CommunicationException)
             {
                 // The input is cast again for the retry; this repeats the cast that already
                 // succeeded before the first call.
@@ -587,7 +587,7 @@ namespace KNmAlnetoBD
                 return ret1;
             }
 
-            catch (TimeoutException ex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 Object[] B = (Object[])pDataIN;
