@@ -356,9 +356,8 @@ namespace KNmAlnetoBD
                 // Stored before the call so a later relogin replays exactly these data, even if
                 // this login fails.
                 g_data_in = p_data_in;
-                Object[] X = (Object[])p_data_in;
                 Object[] das;
-                int ret = com.ProgramLogin(X, out das, out p_txtError);
+                int ret = com.ProgramLogin((Object[])p_data_in, out das, out p_txtError);
                 p_data_out = das;
                 return ret; 
             }
@@ -434,8 +433,7 @@ namespace KNmAlnetoBD
         {
             try
             {
-                DateTime pStFecha = com.BuscarFechaServidor();
-                return pStFecha;
+                return com.BuscarFechaServidor();
             }
             catch ( FaultException ex )
             {
@@ -486,9 +484,8 @@ namespace KNmAlnetoBD
         {
             try
             {
-                Object[] A = (Object[])pArrPrograma;
                 Object [] das;
-                com.BuscarPathProgramaArreglo(A, pStParams, pStTipUsua, pStCodUsua, out das);
+                com.BuscarPathProgramaArreglo((Object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out das);
                 pDataOUT = das;
             }
             catch ( FaultException ex )
@@ -513,9 +510,7 @@ namespace KNmAlnetoBD
         {
             try
             {
-                Object[] A = (Object[])pDataIN;
-                int pLiError = com.GenerarRMT( A );
-                return pLiError;
+                return com.GenerarRMT( (Object[])pDataIN );
             }
             catch ( FaultException ex )
             {
@@ -540,8 +535,7 @@ namespace KNmAlnetoBD
         {
             try
             {
-                Object[] A = (Object[])pDataIN;
-                com.AsignaEmpresa(A);
+                com.AsignaEmpresa((Object[])pDataIN);
             }
             catch ( FaultException ex )
             {
@@ -565,9 +559,8 @@ namespace KNmAlnetoBD
         {
             try
             {
-                Object[] A = (Object[])pDataIN;
                 Object[] das;
-                int ret = com.EjecutarSQL(A, out das, out pStError);
+                int ret = com.EjecutarSQL((Object[])pDataIN, out das, out pStError);
                 pDataOUT = das;
                 return ret;
             }
@@ -580,9 +573,8 @@ namespace KNmAlnetoBD
                 // The input is cast again for the retry; this repeats the cast that already
                 // succeeded before the first call.
                 InicializaServer();
-                Object[] B = (Object[])pDataIN;
                 Object[] das1;
-                int ret1 = com.EjecutarSQL(B, out das1, out pStError);
+                int ret1 = com.EjecutarSQL((Object[])pDataIN, out das1, out pStError);
                 pDataOUT = das1;
                 return ret1;
             }
@@ -590,9 +582,8 @@ namespace KNmAlnetoBD
             catch (TimeoutException)
             {
                 InicializaServer();
-                Object[] B = (Object[])pDataIN;
                 Object[] das1;
-                int ret1 = com.EjecutarSQL(B, out das1, out pStError);
+                int ret1 = com.EjecutarSQL((Object[])pDataIN, out das1, out pStError);
                 pDataOUT = das1;
                 return ret1;
             }
