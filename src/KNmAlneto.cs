@@ -15,7 +15,7 @@ namespace KNmAlnetoBD
         /// run before any other call or a NullReferenceException becomes a COMException.
         /// </summary>
         ServiceReference.IKNmAlnetoWCF com;
-        String Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
+        String InactivityMessage = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         /// <summary>
         /// Holds the arguments of the last ProgramLogin and the two Set_Appserver values, so
@@ -207,7 +207,7 @@ namespace KNmAlnetoBD
             {
                 // Unlike a dropped connection, a timeout here is not retried; the caller gets the
                 // type name followed by the inactivity message asking to log in again.
-                throw new COMException( ex.GetType().FullName + Message);
+                throw new COMException( ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {                
@@ -232,7 +232,7 @@ namespace KNmAlnetoBD
             }
             catch ( TimeoutException ex )
             {
-                throw new COMException( ex.GetType().FullName + Message);
+                throw new COMException( ex.GetType().FullName + InactivityMessage);
             }
 
             catch (Exception ex)
@@ -259,7 +259,7 @@ namespace KNmAlnetoBD
 
             catch ( TimeoutException ex )
             {
-                throw new COMException( ex.GetType().FullName + Message);
+                throw new COMException( ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -285,7 +285,7 @@ namespace KNmAlnetoBD
 
             catch ( TimeoutException ex )
             {
-                throw new COMException( ex.GetType().FullName + Message);
+                throw new COMException( ex.GetType().FullName + InactivityMessage);
             }
 
             catch (Exception ex)
@@ -313,7 +313,7 @@ namespace KNmAlnetoBD
 
             catch ( TimeoutException ex )
             {
-                throw new COMException( ex.GetType().FullName + Message);
+                throw new COMException( ex.GetType().FullName + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -416,11 +416,11 @@ namespace KNmAlnetoBD
             {
                 // Generic never retries; both connection loss and timeout return the inactivity
                 // message.
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
             catch ( TimeoutException ex )
             {
-                throw new COMException(ex.GetType().FullName + Message);
+                throw new COMException(ex.GetType().FullName + InactivityMessage);
             }
 
             catch (Exception ex)
@@ -443,11 +443,11 @@ namespace KNmAlnetoBD
             {
                 // From here on, the type name and message are separated by two spaces, unlike the
                 // methods above.
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -467,12 +467,12 @@ namespace KNmAlnetoBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
 
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -494,11 +494,11 @@ namespace KNmAlnetoBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -518,12 +518,12 @@ namespace KNmAlnetoBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
 
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
@@ -543,11 +543,11 @@ namespace KNmAlnetoBD
             }
             catch (CommunicationException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (TimeoutException ex)
             {
-                throw new COMException(ex.GetType().FullName + "  " + Message);
+                throw new COMException(ex.GetType().FullName + "  " + InactivityMessage);
             }
             catch (Exception ex)
             {
